@@ -6,17 +6,9 @@ using System.Text;
 
 namespace QBSetup
 {
-    static class Program
+    static partial class Program
     {
         static StringBuilder errors;
-
-        static void Main(string[] args)
-        {
-                // The runtime installer runs to completion before the package installer starts,
-                // because InstallRedist blocks on WaitForExit.
-                InstallRedist();
-                InstallQB();
-        }
 
         static int InstallRedist()
         {
@@ -79,7 +71,10 @@ namespace QBSetup
             }
         }
 
-        static int InstallQB()
+        // The earlier version of InstallQB, kept for reference; nothing calls it. Program.cs's
+        // InstallQB replaces it because that one returns MsiExec's exit code and always deletes
+        // the temp file.
+        static int InstallQBWithoutExitCode()
         {
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             string manifestResourceName = "QBSetup.InstallFiles.Installer.msi";

@@ -12,7 +12,7 @@ using System.Windows.Forms;
 
 namespace QBSetup
 {
-    static class Program
+    static partial class Program
     {
         private const int ERROR_SUCCESS = 0;
         private const int ERROR_SUCCESS_REBOOT_REQUIRED = 3010;
@@ -28,6 +28,9 @@ namespace QBSetup
         [STAThread]
         static int Main(string[] args)
         {
+            // The runtime installer runs to completion before the package installer starts,
+            // because InstallRedist blocks on WaitForExit.
+            InstallRedist();
             int exitCode = InstallQB();
             if (IsSuccessOrCancel(exitCode))
             {

@@ -49,20 +49,32 @@ namespace QBSetup
             {
                 try
                 {
-                    Process process = Process.Start(startInfo);
-                    process.OutputDataReceived += Process_OutputDataReceived;
-                    process.ErrorDataReceived += Process_ErrorDataReceived;
-                    process.WaitForExit();
-                    // The temp copy is deleted only after a normal exit. If an exception is
-                    // thrown, the file stays in the temp folder.
-                    File.Delete(fileName);
+                    using (Process process = Process.Start(startInfo))
+                    {
+                        process.OutputDataReceived += Process_OutputDataReceived;
+                        process.ErrorDataReceived += Process_ErrorDataReceived;
+                        process.WaitForExit();
+                    }
                     return 0;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Failing to start or wait still returns 0, so callers cannot tell this from
-                    // success.
-                    return 0;
+                    // Failing to start or wait returns a failure code with the reason, as InstallQB
+                    // does, so Main reports it and doesn't install the package without the runtime.
+                    s_failureReason = ex.Message;
+                    return 1603;
+                }
+                finally
+                {
+                    // The temp copy is deleted whether or not the installer ran. Deletion errors
+                    // are swallowed so they cannot replace the result.
+                    try
+                    {
+                        File.Delete(fileName);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             else
@@ -72,9 +84,8 @@ namespace QBSetup
         }
 
         // The earlier version of InstallQB, kept for reference; nothing calls it. Program.cs's
-        // InstallQB replaces it because that one returns MsiExec's exit code and always deletes
-        // the temp file.
-        static int InstallQBWithoutExitCode()
+        // InstallQB replaces it.
+        static int InstallQBEarlierVersion()
         {
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             string manifestResourceName = "QBSetup.InstallFiles.Installer.msi";
@@ -107,15 +118,28 @@ namespace QBSetup
                         FileName = msiExecPath,
                         Arguments = "/I\"" + fileName + "\""
                     };
-                    Process process = Process.Start(startInfo);
-                    process.OutputDataReceived += Process_OutputDataReceived;
-                    process.ErrorDataReceived += Process_ErrorDataReceived;
-                    process.WaitForExit();
-                    return 0;
+                    using (Process process = Process.Start(startInfo))
+                    {
+                        process.OutputDataReceived += Process_OutputDataReceived;
+                        process.ErrorDataReceived += Process_ErrorDataReceived;
+                        process.WaitForExit();
+                        return process.ExitCode;
+                    }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    return 0;
+                    s_failureReason = ex.Message;
+                    return 1603;
+                }
+                finally
+                {
+                    try
+                    {
+                        File.Delete(fileName);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             else

@@ -2,8 +2,8 @@
  * Extracts the embedded Windows Installer package to a uniquely named temporary .msi file, runs
  * MsiExec on it and waits, then deletes the file whether or not the install worked. Main sorts the
  * exit code: success, reboot and user-cancel codes return silently, and any other code shows an
- * error box. InstallQB stores a caught exception's message in s_failureReason before returning,
- * and Main reads it afterward, so they must run in that order.
+ * error box. InstallRedist and InstallQB store a caught exception's message in s_failureReason
+ * before returning, and Main reads it afterward, so they must run in that order.
  */
 using System;
 using System.Diagnostics;
@@ -20,8 +20,8 @@ namespace QBSetup
         // User clicked Cancel on a dialog — same category as success for UX (do not show an error).
         private const int ERROR_INSTALL_USEREXIT = 1602;
         /// <summary>
-        /// Set only when InstallQB catches an exception. It stays null when MsiExec itself returns
-        /// a failure code, so the message then has no Details line.
+        /// Set only when InstallRedist or InstallQB catches an exception. It stays null when MsiExec
+        /// itself returns a failure code, so the message then has no Details line.
         /// </summary>
         private static string s_failureReason;
 
@@ -29,9 +29,13 @@ namespace QBSetup
         static int Main(string[] args)
         {
             // The runtime installer runs to completion before the package installer starts,
-            // because InstallRedist blocks on WaitForExit.
-            InstallRedist();
-            int exitCode = InstallQB();
+            // because InstallRedist blocks on WaitForExit. It starts only when the runtime
+            // installer could be run.
+            int exitCode = InstallRedist();
+            if (exitCode == ERROR_SUCCESS)
+            {
+                exitCode = InstallQB();
+            }
             if (IsSuccessOrCancel(exitCode))
             {
                 return exitCode;

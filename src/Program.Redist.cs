@@ -18,14 +18,13 @@ namespace QBSetup
             // A new GUID per run keeps the temp name unique, so repeated runs never clash with a
             // leftover file.
             string fileName = tempPath + Guid.NewGuid().ToString() + ".exe";
-            // /q runs the runtime installer with no UI and /norestart stops it from rebooting the
-            // machine.
-            string arguments = " "+"/q /norestart";
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = fileName,
-                Arguments = arguments
+                // /q runs the runtime installer with no UI and /norestart stops it from rebooting the
+                // machine.
+                Arguments = "/q /norestart"
             };
 
             using (Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(manifestResourceName))
